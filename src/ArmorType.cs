@@ -1,0 +1,9 @@
+namespace CuteRPGPack
+{
+    public enum ArmorType
+    {
+        HeavyArmor,
+        LightArmor,
+        Robe
+    }
+}

@@ -1,0 +1,8 @@
+namespace CuteRPGPack
+{
+    public enum CharacterGender
+    {
+        Male,
+        Female
+    }
+}

@@ -1,0 +1,7 @@
+namespace CuteRPGPack
+{
+    public interface IMovementGate
+    {
+        bool CanMove { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CuteRPGPack
+{
+    public interface INameable
+    {
+        string DisplayName { get; }
+    }
+}

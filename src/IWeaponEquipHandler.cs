@@ -1,0 +1,8 @@
+namespace CuteRPGPack
+{
+    public interface IWeaponEquipHandler
+    {
+        void EquipForLevel(int level);
+        void Unequip();
+    }
+}

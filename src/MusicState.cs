@@ -1,0 +1,13 @@
+namespace CuteRPGPack
+{
+    public enum MusicState
+    {
+        TownA,
+        CrossfadeAtoB,
+        TownB,
+        CrossfadeBtoA,
+        TransitionToOutside,
+        Outside,
+        TransitionToTown
+    }
+}
