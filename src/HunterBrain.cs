@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
+using CuteRPGPack;
 
 // =============================================================================
 // HunterBrain.cs
