@@ -73,7 +73,8 @@ namespace CuteRPGPack
                 if (secondary != null) secondary.SetActive(true);
             }
 
-            classProvider?.SetCurrentClass(activeClass.WeaponClass);
+            if (classProvider != null && classProvider.Current != activeClass.WeaponClass)
+                classProvider.SetCurrentClass(activeClass.WeaponClass);
         }
 
         /// <summary>

@@ -177,6 +177,16 @@ namespace UnityEngine
 
         public bool CompareTag(string t) => tag == t;
 
+        /// <summary>The first active scene object with this name.</summary>
+        public static GameObject Find(string name)
+        {
+            foreach (Component c in EngineHost.AllComponents())
+            {
+                if (c is Transform && c.name == name && c.gameObject.activeInHierarchy) return c.gameObject;
+            }
+            return null;
+        }
+
         // ---- Components ----------------------------------------------------
 
         internal Component Attach(Type type)
