@@ -73,7 +73,7 @@ namespace CuteRPGPack
                 if (secondary != null) secondary.SetActive(true);
             }
 
-            if (classProvider != null && classProvider.Current != activeClass.WeaponClass)
+            if (classProvider != null && classProvider.Current != (IWeaponClass)activeClass.WeaponClass)
                 classProvider.SetCurrentClass(activeClass.WeaponClass);
         }
 

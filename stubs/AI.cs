@@ -70,13 +70,15 @@ namespace UnityEngine.AI
         public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathComplete;
         public bool isOnNavMesh => isActiveAndEnabled;
 
-        // While false the agent moves on its own and the transform stays where it is.
+        // While false the agent moves on its own and the transform stays where it is; set back to true, the transform
+        // snaps to the agent's position.
         public bool updatePosition
         {
             get { return _updatePosition; }
             set
             {
                 if (_updatePosition && !value) _simPosition = transform.position;
+                if (!_updatePosition && value) transform.position = _simPosition;
                 _updatePosition = value;
             }
         }

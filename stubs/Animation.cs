@@ -38,6 +38,22 @@ namespace UnityEngine
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
         public int layerCount { get; set; } = 1;
+
+        /// <summary>The state layer 0 starts in.</summary>
+        public string defaultState { get; set; }
+
+        /// <summary>Exit-time transitions: when a state's clip has played to its end, the layer goes on to the named state.</summary>
+        public Dictionary<string, string> exitTransitions { get; } = new Dictionary<string, string>();
+
+        /// <summary>1D blend trees by state name: the state plays the motion whose threshold is nearest the parameter.</summary>
+        public Dictionary<string, BlendTree> blendTrees { get; } = new Dictionary<string, BlendTree>();
+    }
+
+    public sealed class BlendTree
+    {
+        public string blendParameter;
+        public float[] thresholds;
+        public AnimationClip[] motions;
     }
 
     public sealed class AvatarMask : Object { }
@@ -186,6 +202,17 @@ namespace UnityEngine
         private AnimationClip FindClip(int hash)
         {
             if (_controller == null || _controller.animationClips == null) return null;
+            foreach (var tree in _controller.blendTrees)
+            {
+                if (StringToHash(tree.Key) != hash) continue;
+                float value = GetFloat(tree.Value.blendParameter);
+                int nearest = 0;
+                for (int i = 1; i < tree.Value.thresholds.Length; i++)
+                {
+                    if (Math.Abs(tree.Value.thresholds[i] - value) < Math.Abs(tree.Value.thresholds[nearest] - value)) nearest = i;
+                }
+                return tree.Value.motions[nearest];
+            }
             foreach (AnimationClip clip in _controller.animationClips)
             {
                 if (clip != null && StringToHash(clip.name) == hash) return clip;
@@ -214,6 +241,11 @@ namespace UnityEngine
 
         // ---- Frame -----------------------------------------------------------------
 
+        protected internal override void EngineAwake()
+        {
+            if (_controller?.defaultState != null && Layers.Length > 0) Enter(Layers[0], StringToHash(_controller.defaultState), 0f);
+        }
+
         protected internal override void EngineUpdate()
         {
             float dt = Time.deltaTime * speed;
@@ -225,6 +257,16 @@ namespace UnityEngine
                 int version = state.Version;
                 float t = state.Time + dt;
                 float length = StateLength(state);
+                AnimationClip blended = FindClip(state.Hash);
+                if (blended != null && state.Clip != null && blended != state.Clip)
+                {
+                    // A blend tree moved to another motion: keep the phase.
+                    float phase = (state.Time - state.LoopStart) / StateLength(state);
+                    state.Clip = blended;
+                    state.Events = blended.events;
+                    state.LoopStart = state.Time - phase * StateLength(state);
+                    state.Fired = Array.ConvertAll(state.Events, e => e.time < phase * StateLength(state));
+                }
                 if (state.Clip != null && state.Clip.isLooping)
                 {
                     while (state.LoopStart + length <= t)
@@ -241,6 +283,13 @@ namespace UnityEngine
                 {
                     state.Time = t;
                     FireDue(state, i, t, version);
+                    if (state.Version == version && t >= length && _controller != null)
+                    {
+                        foreach (var exit in _controller.exitTransitions)
+                        {
+                            if (StringToHash(exit.Key) == state.Hash) { Enter(state, StringToHash(exit.Value), 0f); break; }
+                        }
+                    }
                 }
             }
         }

@@ -62,8 +62,8 @@ namespace CuteRPGPack.Demo
 
             var clips = new List<AnimationClip>
             {
-                Clip("Locomotion", 0.8f, true, ("FootonGround", 0.2f), ("FootonGround", 0.6f)),
-                Clip("Jump", 0.6f), Clip("Death", 1.5f)
+                Clip("Idle", 2f, true), Clip("Walk", 0.8f, true, ("FootonGround", 0.2f), ("FootonGround", 0.6f)),
+                Clip("Run", 0.6f, true, ("FootonGround", 0.15f), ("FootonGround", 0.45f)), Clip("Jump", 0.6f), Clip("Death", 1.5f)
             };
             var emotes = new List<AnimatorBuilderSettings.ExpressionEntry>();
             foreach (string emote in new[] { "Neutral", "Wave", "Cheer", "Laugh", "Bow", "Dance", "Cry" })
@@ -75,7 +75,7 @@ namespace CuteRPGPack.Demo
             foreach (WeaponClassData c in Classes) clips.AddRange(c.AttackClips);
             _characterClips = clips.ToArray();
             _emotes = Asset<AnimatorBuilderSettings>("AnimatorBuilderSettings",
-                ("IdleClip", clips[0]), ("JumpClip", clips[1]), ("Expressions", emotes), ("ExpressionLayerIndex", 4));
+                ("IdleClip", clips[0]), ("WalkClip", clips[1]), ("RunClip", clips[2]), ("JumpClip", clips[3]), ("Expressions", emotes), ("ExpressionLayerIndex", 4));
 
             _characterSounds = Asset<CharacterSoundData>("CharacterSounds",
                 ("footstepSounds", Sounds("footstep_1", "footstep_2")), ("jumpSound", Sound("jump")), ("landSound", Sound("land")),
@@ -114,6 +114,16 @@ namespace CuteRPGPack.Demo
             root.layer = CharacterLayer;
             Add<CapsuleCollider>(root, ("center", new Vector3(0f, 1f, 0f)), ("radius", 0.4f), ("height", 2f));
             Animator animator = AddAnimator(root, 5, _characterClips);
+            RuntimeAnimatorController controller = animator.runtimeAnimatorController;
+            controller.defaultState = "Locomotion";
+            controller.blendTrees["Locomotion"] = new BlendTree
+            {
+                blendParameter = "Speed", thresholds = new[] { 0f, 0.5f, 1f }, motions = new[] { _emotes.IdleClip, _emotes.WalkClip, _emotes.RunClip }
+            };
+            foreach (WeaponClassData c in Classes)
+            {
+                foreach (AnimationClip attack in c.AttackClips) controller.exitTransitions[attack.name] = "Locomotion";
+            }
             root.AddComponent<CharacterMotor>();
             root.AddComponent<AudioSource>();
             Add<AnimatorLayerController>(root, ("animator", animator));
