@@ -45,6 +45,9 @@ namespace UnityEngine
         /// <summary>Exit-time transitions: when a state's clip has played to its end, the layer goes on to the named state.</summary>
         public Dictionary<string, string> exitTransitions { get; } = new Dictionary<string, string>();
 
+        /// <summary>Any-state transitions on the base layer: setting the named trigger plays the state and consumes the trigger.</summary>
+        public Dictionary<string, string> triggerTransitions { get; } = new Dictionary<string, string>();
+
         /// <summary>1D blend trees by state name: the state plays the motion whose threshold is nearest the parameter.</summary>
         public Dictionary<string, BlendTree> blendTrees { get; } = new Dictionary<string, BlendTree>();
     }
@@ -143,9 +146,24 @@ namespace UnityEngine
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => _bools.TryGetValue(id, out bool v) && v;
 
-        // A trigger is a bool that stays set until a transition consumes it (there are none here) or ResetTrigger.
+        // A trigger is a bool that stays set until a transition consumes it or ResetTrigger.
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => _bools[id] = true;
+
+        public void SetTrigger(int id)
+        {
+            if (_controller != null && Layers.Length > 0)
+            {
+                foreach (var transition in _controller.triggerTransitions)
+                {
+                    if (StringToHash(transition.Key) != id) continue;
+                    Enter(Layers[0], StringToHash(transition.Value), 0f);
+                    _bools[id] = false;
+                    return;
+                }
+            }
+            _bools[id] = true;
+        }
+
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
         public void ResetTrigger(int id) => _bools[id] = false;
 

@@ -26,7 +26,13 @@ namespace UnityEngine
 
         internal static void RegisterComponent(Component c) => _components.Add(c);
 
-        internal static List<Component> AllComponents() => _components.FindAll(c => !c._destroyed);
+        internal static IEnumerable<Component> AllComponents()
+        {
+            foreach (Component c in _components)
+            {
+                if (!c._destroyed) yield return c;
+            }
+        }
 
         /// <summary>Marks a GameObject tree as a prefab asset: it gets no lifecycle and Find* skips it.</summary>
         public static void MakePrefab(GameObject go) => go._prefabRoot = true;
@@ -57,12 +63,12 @@ namespace UnityEngine
                 _fixedAccumulator -= Time.fixedDeltaTime;
                 Time.fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
-                ForLive(c => Call(c, "FixedUpdate"), false);
-                ForLive(c => c.EngineFixedUpdate(), true);
+                ForLive("FixedUpdate", c => Call(c, "FixedUpdate"));
+                ForLive(nameof(Component.EngineFixedUpdate), c => c.EngineFixedUpdate());
             }
             Time.deltaTime = frameDelta;
 
-            foreach (Component c in Live(false))
+            foreach (Component c in _components.ToArray())
             {
                 if (c is MonoBehaviour mb && !mb._started && IsLive(mb))
                 {
@@ -70,10 +76,10 @@ namespace UnityEngine
                     Call(mb, "Start");
                 }
             }
-            ForLive(c => { if (((MonoBehaviour)c)._started) Call(c, "Update"); }, false);
+            ForLive("Update", c => { if (((MonoBehaviour)c)._started) Call(c, "Update"); });
             StepRoutines(false);
-            ForLive(c => c.EngineUpdate(), true);
-            ForLive(c => { if (((MonoBehaviour)c)._started) Call(c, "LateUpdate"); }, false);
+            ForLive(nameof(Component.EngineUpdate), c => c.EngineUpdate());
+            ForLive("LateUpdate", c => { if (((MonoBehaviour)c)._started) Call(c, "LateUpdate"); });
             StepRoutines(true);
 
             foreach (var pending in _pendingDestroy.ToArray())
@@ -108,20 +114,24 @@ namespace UnityEngine
 
         private static bool IsLive(Component c) => !c._destroyed && c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled);
 
-        private static IEnumerable<Component> Live(bool engineOnly)
+        // Calls the action on the live components whose type has the message (a MonoBehaviour method, or an
+        // override of an engine hook).
+        private static void ForLive(string message, Action<Component> action)
         {
             foreach (Component c in _components.ToArray())
             {
-                if ((c is MonoBehaviour) != engineOnly && IsLive(c)) yield return c;
+                if (Handles(c.GetType(), message) && IsLive(c)) Guard(() => action(c), c);
             }
         }
 
-        private static void ForLive(Action<Component> action, bool engineOnly)
+        private static bool Handles(Type type, string message)
         {
-            foreach (Component c in Live(engineOnly))
-            {
-                if (IsLive(c)) Guard(() => action(c), c);
-            }
+            if (!message.StartsWith("Engine")) return typeof(MonoBehaviour).IsAssignableFrom(type) && FindMessage(type, message) != null;
+            if (_methods.TryGetValue((type, message), out MethodInfo hook)) return hook != null;
+            hook = type.GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic);
+            if (hook.DeclaringType == typeof(Component)) hook = null;
+            _methods[(type, message)] = hook;
+            return hook != null;
         }
 
         private static void Wake(Component c)

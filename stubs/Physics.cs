@@ -361,8 +361,8 @@ namespace UnityEngine
             bool found = false;
             foreach (Collider c in Candidates(layerMask, query))
             {
-                if (filter != null && !filter(c)) continue;
                 if (!c.IntersectRay(origin, dir, out float t, out Vector3 normal) || t > best) continue;
+                if (filter != null && !filter(c)) continue;
                 best = t;
                 found = true;
                 hit = new RaycastHit { point = origin + dir * t, normal = normal, distance = t, collider = c };

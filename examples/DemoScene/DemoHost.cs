@@ -79,6 +79,7 @@ namespace CuteRPGPack.Demo
         public void Drag(float dx, float dy, MouseButton button)
         {
             Mouse.SetPosition(Scene.PreviewCamera.rawImage.transform.position);
+            Frame();   // the pointer arrives first, so its move is not part of the drag
             Mouse.Press(button);
             Frame();
             Mouse.AddDelta(new Vector2(dx, dy));
@@ -122,7 +123,10 @@ namespace CuteRPGPack.Demo
             o.WriteLine($"== t={Time.time:F1}s timeScale={Time.timeScale} fog={(RenderSettings.fog ? RenderSettings.fogColor.ToString() : "off")} sky={Scene.Sky.skyboxMaterial.GetFloat("_Rotation"):F1}");
             o.WriteLine("HUD: " + string.Join(" | ", Scene.Canvas.GetComponentsInChildren<TMP_Text>()
                 .Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.name + "=" + t.text)));
-            o.WriteLine($"Monster title alpha {Scene.MonsterTitle.GetComponent<CanvasGroup>().alpha:F2}");
+            o.WriteLine($"Monster title alpha {Scene.MonsterTitle.GetComponent<CanvasGroup>().alpha:F2}, damage numbers: " +
+                string.Join(" ", Scene.DamageNumbers.GetComponentsInChildren<TMP_Text>().Select(t => t.text)));
+            o.WriteLine($"Preview menu alpha {Scene.PreviewCamera.menuCanvasGroup.alpha:F2}, main camera {(Camera.main != null ? "on" : "off")}, " +
+                $"preview camera at {Scene.PreviewCamera.previewCamera.transform.position}");
             GameObject p = Scene.Player;
             var health = p.GetComponent<CharacterHealthSystem>();
             var level = p.GetComponent<CharacterLevelSystem>();
@@ -133,8 +137,8 @@ namespace CuteRPGPack.Demo
                 $"speed={p.GetComponent<Animator>().GetFloat("Speed"):F2} blocked={p.GetComponent<PlayerInputHandler>().IsBlocked}");
             CharacterCustomizer c = Scene.PlayerCustomizer;
             o.WriteLine($"Customizer {c.CurrentGender} {c.CurrentArmorType} weapon#{c.WeaponIndex} npc={c.IsNPCMode} shows: " +
-                string.Join(" ", p.GetComponentsInChildren<Transform>().Where(t => t.parent != p.transform && t.childCount == 0 || t.parent == p.transform && t.childCount == 0)
-                    .Where(t => t.GetComponent<ParticleSystem>() == null && t.name != "rope_middle").Select(Describe)));
+                string.Join(" ", p.GetComponentsInChildren<Transform>().Where(t => t.childCount == 0)
+                    .Where(t => t.GetComponent<ParticleSystem>() == null).Select(Describe)));
             foreach (MonsterController m in Scene.Monsters)
             {
                 o.WriteLine($"Monster {m.name} Lv{m.Data.MonsterLevel} {m.transform.position} hp={m.Health.CurrentHealth:F0}/{m.Health.MaxHealth:F0} " +
@@ -157,6 +161,7 @@ namespace CuteRPGPack.Demo
 
         private static string Describe(Transform t)
         {
+            if (t.name == "rope_middle") return t.parent.name;
             var r = t.GetComponent<Renderer>();
             return r != null && (t.name.EndsWith("Face") || t.name.EndsWith("Eyes")) ? t.name + "(" + r.sharedMaterial.name + ")" : t.name;
         }

@@ -120,6 +120,7 @@ namespace CuteRPGPack.Demo
             {
                 blendParameter = "Speed", thresholds = new[] { 0f, 0.5f, 1f }, motions = new[] { _emotes.IdleClip, _emotes.WalkClip, _emotes.RunClip }
             };
+            controller.triggerTransitions["Jump"] = _emotes.JumpClip.name;
             foreach (WeaponClassData c in Classes)
             {
                 foreach (AnimationClip attack in c.AttackClips) controller.exitTransitions[attack.name] = "Locomotion";
