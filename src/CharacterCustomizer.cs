@@ -149,10 +149,7 @@ namespace CuteRPGPack
         {
             CurrentGender = CurrentGender == CharacterGender.Male ? CharacterGender.Female : CharacterGender.Male;
 
-            // Keep the chosen options where the other model has them
-            _bodyIndex  = ClampIndex(_bodyIndex, CurrentModel.bodies.Count);
-            _hairIndex  = ClampIndex(_hairIndex, CurrentModel.hairs.Count);
-            _beardIndex = ClampIndex(_beardIndex, CurrentModel.beards.Count);
+            // Keep the chosen options; a model with fewer entries shows its nearest one (see ApplyModel)
             _armorLevel = Mathf.Clamp(_armorLevel, 1, Mathf.Max(1, ArmorLevelCount));
             Apply();
             OnArmorChanged?.Invoke();
@@ -283,9 +280,9 @@ namespace CuteRPGPack
             if (model.root != null) model.root.SetActive(shown);
             if (!shown) return;
 
-            ShowOnly(model.bodies, _bodyIndex);
-            ShowOnly(model.hairs,  _hairVisible  ? _hairIndex  : -1);
-            ShowOnly(model.beards, _beardVisible ? _beardIndex : -1);
+            ShowOnly(model.bodies, ClampIndex(_bodyIndex, model.bodies.Count));
+            ShowOnly(model.hairs,  _hairVisible  ? ClampIndex(_hairIndex, model.hairs.Count)   : -1);
+            ShowOnly(model.beards, _beardVisible ? ClampIndex(_beardIndex, model.beards.Count) : -1);
 
             int level = _armorLevel - 1;
             ShowOnly(model.heavyArmorLevels, CurrentArmorType == ArmorType.HeavyArmor ? level : -1);

@@ -325,7 +325,7 @@ namespace CuteRPGPack
         {
             SetBusy(false);
             _agent.speed = _mgr.runSpeed;
-            StartWander(_wanderRunning);
+            StartWander(true);
         }
 
         void SetBusy(bool busy, Transform faceTarget = null)

@@ -51,7 +51,8 @@ namespace CuteRPGPack.Demo
         /// <summary>Left-clicks the screen point over a world point (twice for a double click).</summary>
         public void ClickAt(float x, float z, int clicks = 1)
         {
-            Vector3 screen = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, z));
+            Camera cam = Camera.main ?? throw new ArgumentException("no main camera to click through (the preview menu is open)");
+            Vector3 screen = cam.WorldToScreenPoint(new Vector3(x, 0f, z));
             Mouse.SetPosition(new Vector2(screen.x, screen.y));
             for (int i = 0; i < clicks; i++)
             {
