@@ -76,8 +76,6 @@ namespace UnityEngine
             EngineHost.DestroyNow(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
             => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
 
@@ -429,8 +427,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => EngineHost.StopRoutines(this, routine);
 
         public void StopAllCoroutines() => EngineHost.StopRoutines(this, null);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

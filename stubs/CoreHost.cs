@@ -20,8 +20,6 @@ namespace UnityEngine
         internal static event Action FrameEnded;
         internal static event Action Unloaded;
 
-        public static bool SceneStarted => _started;
-
         internal static void Register(GameObject go) => _objects.Add(go);
 
         internal static void RegisterComponent(Component c) => _components.Add(c);
@@ -334,7 +332,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float fixedTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -436,6 +433,5 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; protected internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 }

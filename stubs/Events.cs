@@ -13,10 +13,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
 
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-
-        public void RemoveAllListeners() => _listeners.Clear();
-
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> listener in _listeners.ToArray())

@@ -8,14 +8,11 @@ namespace UnityEngine.InputSystem
     public enum Key
     {
         None,
-        Space, Enter, Tab, Backquote, Minus, Equals, Escape,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftShift, RightShift, LeftCtrl,
-        LeftArrow, RightArrow, UpArrow, DownArrow,
-        NumpadPlus, NumpadMinus,
-        Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
+        Space, Minus, Equals,
+        A, C, D, E, F, S, V, W, X, Z,
+        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9,
+        LeftShift, LeftArrow, RightArrow, UpArrow, DownArrow,
+        NumpadPlus, NumpadMinus, F1, F2
     }
 
     // Unity keeps this in UnityEngine.InputSystem.LowLevel; here it names a button for the host's Press/Release.
@@ -104,37 +101,17 @@ namespace UnityEngine.InputSystem
         public KeyControl this[Key key] => _keys[(int)key];
 
         public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
-        public KeyControl tabKey => this[Key.Tab];
-        public KeyControl backquoteKey => this[Key.Backquote];
         public KeyControl minusKey => this[Key.Minus];
         public KeyControl equalsKey => this[Key.Equals];
-        public KeyControl escapeKey => this[Key.Escape];
         public KeyControl aKey => this[Key.A];
-        public KeyControl bKey => this[Key.B];
         public KeyControl cKey => this[Key.C];
         public KeyControl dKey => this[Key.D];
         public KeyControl eKey => this[Key.E];
         public KeyControl fKey => this[Key.F];
-        public KeyControl gKey => this[Key.G];
-        public KeyControl hKey => this[Key.H];
-        public KeyControl iKey => this[Key.I];
-        public KeyControl jKey => this[Key.J];
-        public KeyControl kKey => this[Key.K];
-        public KeyControl lKey => this[Key.L];
-        public KeyControl mKey => this[Key.M];
-        public KeyControl nKey => this[Key.N];
-        public KeyControl oKey => this[Key.O];
-        public KeyControl pKey => this[Key.P];
-        public KeyControl qKey => this[Key.Q];
-        public KeyControl rKey => this[Key.R];
         public KeyControl sKey => this[Key.S];
-        public KeyControl tKey => this[Key.T];
-        public KeyControl uKey => this[Key.U];
         public KeyControl vKey => this[Key.V];
         public KeyControl wKey => this[Key.W];
         public KeyControl xKey => this[Key.X];
-        public KeyControl yKey => this[Key.Y];
         public KeyControl zKey => this[Key.Z];
         public KeyControl digit1Key => this[Key.Digit1];
         public KeyControl digit2Key => this[Key.Digit2];
@@ -145,38 +122,15 @@ namespace UnityEngine.InputSystem
         public KeyControl digit7Key => this[Key.Digit7];
         public KeyControl digit8Key => this[Key.Digit8];
         public KeyControl digit9Key => this[Key.Digit9];
-        public KeyControl digit0Key => this[Key.Digit0];
         public KeyControl leftShiftKey => this[Key.LeftShift];
-        public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
         public KeyControl leftArrowKey => this[Key.LeftArrow];
         public KeyControl rightArrowKey => this[Key.RightArrow];
         public KeyControl upArrowKey => this[Key.UpArrow];
         public KeyControl downArrowKey => this[Key.DownArrow];
         public KeyControl numpadPlusKey => this[Key.NumpadPlus];
         public KeyControl numpadMinusKey => this[Key.NumpadMinus];
-        public KeyControl numpad0Key => this[Key.Numpad0];
-        public KeyControl numpad1Key => this[Key.Numpad1];
-        public KeyControl numpad2Key => this[Key.Numpad2];
-        public KeyControl numpad3Key => this[Key.Numpad3];
-        public KeyControl numpad4Key => this[Key.Numpad4];
-        public KeyControl numpad5Key => this[Key.Numpad5];
-        public KeyControl numpad6Key => this[Key.Numpad6];
-        public KeyControl numpad7Key => this[Key.Numpad7];
-        public KeyControl numpad8Key => this[Key.Numpad8];
-        public KeyControl numpad9Key => this[Key.Numpad9];
         public KeyControl f1Key => this[Key.F1];
         public KeyControl f2Key => this[Key.F2];
-        public KeyControl f3Key => this[Key.F3];
-        public KeyControl f4Key => this[Key.F4];
-        public KeyControl f5Key => this[Key.F5];
-        public KeyControl f6Key => this[Key.F6];
-        public KeyControl f7Key => this[Key.F7];
-        public KeyControl f8Key => this[Key.F8];
-        public KeyControl f9Key => this[Key.F9];
-        public KeyControl f10Key => this[Key.F10];
-        public KeyControl f11Key => this[Key.F11];
-        public KeyControl f12Key => this[Key.F12];
 
         // ---- Host side -------------------------------------------------------
 

@@ -9,7 +9,6 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Infinity = float.PositiveInfinity;
         public const float NegativeInfinity = float.NegativeInfinity;
         public static readonly float Epsilon = float.Epsilon;
 
@@ -30,8 +29,6 @@ namespace UnityEngine
         // Unity rounds half to even, like Math.Round.
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-
         public static float Clamp(float value, float min, float max)
         {
             if (value < min)
@@ -103,12 +100,8 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color blue => new Color(0f, 0f, 1f, 1f);
         public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public static Color Lerp(Color a, Color b, float t)
@@ -161,8 +154,6 @@ namespace UnityEngine
             set => _direction = value.normalized;
         }
 
-        public Vector3 GetPoint(float distance) => _origin + _direction * distance;
-
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", _origin, _direction);
@@ -209,12 +200,6 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // Unity's built-in layers; the other slots are unnamed.
-        private static readonly string[] LayerNames =
-        {
-            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
-        };
-
         private int _mask;
 
         public int value
@@ -232,32 +217,5 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < LayerNames.Length ? LayerNames[layer] : "";
-        }
-
-        public static int NameToLayer(string layerName)
-        {
-            if (string.IsNullOrEmpty(layerName))
-            {
-                return -1;
-            }
-            return Array.IndexOf(LayerNames, layerName);
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string layerName in layerNames)
-            {
-                int layer = NameToLayer(layerName);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 }

@@ -43,7 +43,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private bool _created;
 
         private readonly RenderTextureDescriptor _descriptor;
 
@@ -55,9 +54,8 @@ namespace UnityEngine
         public int width => _descriptor.width;
         public int height => _descriptor.height;
 
-        public bool Create() => _created = true;
-        public void Release() => _created = false;
-        public bool IsCreated() => _created;
+        public bool Create() => true;
+        public void Release() { }
     }
 
     public sealed class Shader : Object

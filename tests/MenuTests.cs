@@ -172,7 +172,7 @@ namespace CuteRPGPack.Tests
         public void ArmorSoundOnlyForARealArmorOrGenderChange()
         {
             var host = new DemoHost();
-            string log = Capture(_ =>
+            string log = TestKit.Capture(() =>
             {
                 foreach (string name in new[] { "HeavyArmorIcon", "ArmorLevelArrowR", "LightArmorIcon", "LightArmorIcon", "GenderArrow", "HairArrowR" })
                 {
@@ -320,7 +320,7 @@ namespace CuteRPGPack.Tests
             host.Wait(0.3f);
             Assert.True(archer.transform.localScale.x < 0.92f);     // press shrinks
 
-            string log = Capture(_ => host.Click("ArcherIcon"));
+            string log = TestKit.Capture(() => host.Click("ArcherIcon"));
             Assert.Contains("[Audio] UIAudio: ui_hover", log);
             Assert.Contains("[Audio] UIAudio: ui_click", log);
             host.Wait(1f);
@@ -355,21 +355,5 @@ namespace CuteRPGPack.Tests
         private static string Text(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
 
         private static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
-
-        private static string Capture(Action<StringWriter> act)
-        {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                act(output);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
     }
 }

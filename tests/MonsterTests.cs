@@ -16,7 +16,7 @@ namespace CuteRPGPack.Tests
         [Fact]
         public void MonsterPatrolsChasesHitsThePlayerAtTheEventDiesAndRespawns()
         {
-            string log = Capture(() =>
+            string log = TestKit.Capture(() =>
             {
                 var host = new DemoHost();
                 MonsterController slime = host.Scene.Monsters[0];
@@ -252,22 +252,6 @@ namespace CuteRPGPack.Tests
                 host.Wait(0.2f);
                 Assert.Equal(shown, body.enabled);
             }
-        }
-
-        private static string Capture(Action run)
-        {
-            TextWriter old = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return log.ToString();
         }
 
         private static string Text(Component panel, string name) =>

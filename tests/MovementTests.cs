@@ -68,7 +68,7 @@ namespace CuteRPGPack.Tests
             GameObject player = host.Scene.Player;
             var animator = player.GetComponent<Animator>();
             host.Wait(0.1f); // the audio handler starts listening a frame after Start
-            string sounds = Capture(() =>
+            string sounds = TestKit.Capture(() =>
             {
                 host.Tap("space");
                 host.Wait(0.3f);
@@ -304,22 +304,6 @@ namespace CuteRPGPack.Tests
             var block = new MaterialPropertyBlock();
             renderer.GetPropertyBlock(block);
             return block.GetColor(Shader.PropertyToID("_EmissionColor"));
-        }
-
-        private static string Capture(Action action)
-        {
-            TextWriter old = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return output.ToString();
         }
     }
 }

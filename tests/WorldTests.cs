@@ -104,7 +104,7 @@ namespace CuteRPGPack.Tests
             try
             {
                 Environment.SetEnvironmentVariable("HOME", temp);
-                string output = Capture(() => host.Tap("f2"));
+                string output = TestKit.Capture(() => host.Tap("f2"));
                 string shot = Assert.Single(Directory.GetFiles(desktop, "Unity6_Capture_*.png"));
                 Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(shot).Take(4));
                 Assert.Contains("[Screenshot] " + shot, output);
@@ -122,7 +122,7 @@ namespace CuteRPGPack.Tests
         public void LinkButtonsSendTheTrackingRequestBeforeOpeningEachUrl(string button, string[] urls)
         {
             var host = new DemoHost();
-            string output = Capture(() =>
+            string output = TestKit.Capture(() =>
             {
                 host.Click(button);
                 host.Wait(0.1f);
@@ -140,7 +140,7 @@ namespace CuteRPGPack.Tests
         public void SaveButtonLogsThatSavingNeedsTheEditor()
         {
             var host = new DemoHost();
-            string output = Capture(() => host.Click("SaveButton"));
+            string output = TestKit.Capture(() => host.Click("SaveButton"));
             Assert.Contains("[Warning] [PrefabSaver] Prefab saving requires the Unity Editor.", Lines(output));
         }
 
@@ -155,21 +155,5 @@ namespace CuteRPGPack.Tests
         }
 
         private static string[] Lines(string output) => output.Split(Environment.NewLine);
-
-        private static string Capture(Action action)
-        {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
     }
 }

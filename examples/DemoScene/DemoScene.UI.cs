@@ -25,7 +25,6 @@ namespace CuteRPGPack.Demo
         private void BuildUi()
         {
             Canvas = Add<Canvas>(Obj("Canvas"));
-            Add<EventSystem>(Obj("EventSystem"));
             Transform hud = Canvas.transform;
 
             GameObject Rect(string name, Transform parent, float x, float y, float width = 160f, float height = 30f)
