@@ -1,5 +1,6 @@
-// Plain stand-in for Unity's animation types (no skinning, no blending, no state machine): the Animator keeps its
-// parameters, layer weights and the played state per layer, advances it each frame and sends the clip's animation events.
+// Plain stand-in for Unity's animation types (no skinning, no cross-fades): the Animator keeps its parameters, layer
+// weights and the played state per layer, advances it each frame and sends the clip's animation events. Its controller
+// holds the clips, a default state, exit-time and trigger transitions, and 1D blend trees that pick the nearest motion.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

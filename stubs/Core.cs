@@ -24,8 +24,6 @@ namespace UnityEngine
             set { _name = value; }
         }
 
-        public int GetInstanceID() => _id;
-
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
