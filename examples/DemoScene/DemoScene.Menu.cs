@@ -23,12 +23,12 @@ namespace CuteRPGPack.Demo
         {
             UiAudio = Add<UIAudioHandler>(Obj("UIAudio"), ("hoverClip", Sound("ui_hover")), ("clickClip", Sound("ui_click")));
 
-            RectTransform menu = MenuRect<RectTransform>("CharacterMenu", Canvas.transform, 0, 0, 1920, 1080);
+            RectTransform menu = Ui<RectTransform>("CharacterMenu", Canvas.transform, 0, 0, 1920, 1080);
             Image mask = MenuIcon("PreviewMask", menu, 1440, 540, 720, 900);
             var previewCamera = Obj("PreviewCamera").AddComponent<Camera>();
             PreviewCamera = Add<CharacterPreviewCamera>(menu.gameObject,
                 ("previewCamera", previewCamera),
-                ("rawImage", MenuRect<RawImage>("PreviewImage", mask.transform, 0, 0, 720, 900)),
+                ("rawImage", Ui<RawImage>("PreviewImage", mask.transform, 0, 0, 720, 900)),
                 ("maskImage", mask),
                 ("menuCanvasGroup", menu.gameObject.AddComponent<CanvasGroup>()),
                 ("followTarget", Player.transform),
@@ -79,7 +79,7 @@ namespace CuteRPGPack.Demo
             LevelColorDisplay LevelDisplay(string row, int groupSize) => new LevelColorDisplay
             {
                 coloredImages = new[] { MenuIcon(row + "Frame", hero.transform, 0, RowY(row), 120, 56) },
-                text = MenuRect<TextMeshProUGUI>(row + "Text", hero.transform, 0, RowY(row), 120, 56),
+                text = Ui<TextMeshProUGUI>(row + "Text", hero.transform, 0, RowY(row), 120, 56),
                 groupSize = groupSize
             };
             Set(HeroMenu, "weaponLevelDisplay", LevelDisplay("WeaponLevel", 2));
@@ -132,17 +132,9 @@ namespace CuteRPGPack.Demo
             MenuIcon("DiscordButton", Canvas.transform, 1860, 1040).gameObject.AddComponent<DiscordButton>();
         }
 
-        /// <summary>A UI object at (x, y) pixels from its parent, with size (w, h).</summary>
-        private static T MenuRect<T>(string name, Transform parent, float x, float y, float w, float h) where T : Component
-        {
-            T component = Obj(name, parent, new Vector3(x, y, 0f)).AddComponent<T>();
-            component.GetComponent<RectTransform>().sizeDelta = new Vector2(w, h);
-            return component;
-        }
-
         private static Image MenuIcon(string name, Transform parent, float x, float y, float w = 64f, float h = 64f)
         {
-            Image image = MenuRect<Image>(name, parent, x, y, w, h);
+            Image image = Ui<Image>(name, parent, x, y, w, h);
             image.sprite = new Sprite { name = name };
             return image;
         }

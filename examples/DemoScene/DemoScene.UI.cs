@@ -1,7 +1,6 @@
 using My.DemoScene;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static CuteRPGPack.Demo.SceneKit;
 
@@ -28,11 +27,7 @@ namespace CuteRPGPack.Demo
             Transform hud = Canvas.transform;
 
             GameObject Rect(string name, Transform parent, float x, float y, float width = 160f, float height = 30f)
-            {
-                GameObject go = Obj(name, parent, new Vector3(x, y, 0f));
-                Add<RectTransform>(go, ("sizeDelta", new Vector2(width, height)));
-                return go;
-            }
+                => Ui<RectTransform>(name, parent, x, y, width, height).gameObject;
 
             TMP_Text Label(string name, Transform parent, float x, float y)
                 => Add<TextMeshProUGUI>(Rect(name, parent, x, y), ("raycastTarget", false));
