@@ -88,6 +88,8 @@ namespace UnityEngine
                     DestroyNow(pending.obj);
                 }
             }
+            _components.RemoveAll(c => c._destroyed);
+            _objects.RemoveAll(go => go._destroyed);
             FrameEnded?.Invoke();
         }
 
