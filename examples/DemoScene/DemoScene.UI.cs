@@ -30,7 +30,7 @@ namespace CuteRPGPack.Demo
                 => Ui<RectTransform>(name, parent, x, y, width, height).gameObject;
 
             TMP_Text Label(string name, Transform parent, float x, float y)
-                => Add<TextMeshProUGUI>(Rect(name, parent, x, y), ("raycastTarget", false));
+                => Add<TextMeshProUGUI>(Rect(name, parent, x, y));
 
             // Segmented bar: the parent's children Bar1..Bar10, each an Image whose alpha the HUD script sets.
             Transform Bars(string name, Transform parent, float x, float y, Color color)
@@ -38,7 +38,7 @@ namespace CuteRPGPack.Demo
                 Transform bars = Rect(name, parent, x, y, 220f, 12f).transform;
                 for (int i = 0; i < 10; i++)
                 {
-                    Add<Image>(Rect("Bar" + (i + 1), bars, i * 22f, 0f, 20f, 12f), ("color", color), ("raycastTarget", false));
+                    Add<Image>(Rect("Bar" + (i + 1), bars, i * 22f, 0f, 20f, 12f), ("color", color));
                 }
                 return bars;
             }
@@ -59,7 +59,7 @@ namespace CuteRPGPack.Demo
 
             Transform title = Rect("MonsterTitle", hud, 860f, 980f).transform;
             MonsterTitle = Add<MonsterTitleUI>(title.gameObject,
-                ("canvasGroup", Add<CanvasGroup>(title.gameObject, ("blocksRaycasts", false))),
+                ("canvasGroup", title.gameObject.AddComponent<CanvasGroup>()),
                 ("nameText", Label("NameText", title, 0f, 60f)),
                 ("difficultyText", Label("DifficultyText", title, 0f, 35f)),
                 ("healthBarsParent", Bars("HealthBars", title, 0f, 15f, new Color(0.9f, 0.2f, 0.2f))),
@@ -67,7 +67,7 @@ namespace CuteRPGPack.Demo
                 ("attackValueText", Label("AttackText", title, 0f, -10f)),
                 ("statScaler", Scaler));
 
-            // Slot roots SkillSlot1..4 are the clickable icons; the cooldown overlay and texts let clicks through.
+            // Slot roots SkillSlot1..4 are the clickable icons (the cooldown overlay and texts are children).
             Transform bar = Rect("SkillBar", hud, 800f, 60f).transform;
             var slots = new SkillSlotUI[4];
             for (int i = 0; i < slots.Length; i++)
@@ -75,11 +75,11 @@ namespace CuteRPGPack.Demo
                 GameObject root = Rect("SkillSlot" + (i + 1), bar, i * 90f, 0f, 80f, 80f);
                 Add<Image>(root);
                 GameObject cooldown = Rect("Cooldown", root.transform, 0f, 0f, 80f, 80f);
-                Add<Image>(cooldown, ("color", new Color(0f, 0f, 0f, 0.8f)), ("raycastTarget", false));
+                Add<Image>(cooldown, ("color", new Color(0f, 0f, 0f, 0.8f)));
                 slots[i] = new SkillSlotUI
                 {
                     slotRoot = root,
-                    cooldownGroup = Add<CanvasGroup>(cooldown, ("blocksRaycasts", false)),
+                    cooldownGroup = cooldown.AddComponent<CanvasGroup>(),
                     cooldownText = Label("CooldownText", cooldown.transform, 0f, 0f),
                     skillNameText = Label("NameText", root.transform, 0f, -55f)
                 };
@@ -88,7 +88,7 @@ namespace CuteRPGPack.Demo
 
             // Damage numbers float at world positions, so they live on a world-space canvas (as the spawner's tooltip asks).
             GameObject popup = Prefab("DamagePopup", typeof(RectTransform));
-            TMP_Text popupLabel = Add<TextMeshProUGUI>(Obj("Label", popup.transform), ("raycastTarget", false));
+            TMP_Text popupLabel = Obj("Label", popup.transform).AddComponent<TextMeshProUGUI>();
             Add<DamagePopup>(popup, ("label", popupLabel));
             GameObject numbers = Obj("DamageNumbers");
             DamageNumbers = Add<DamageNumberSpawner>(numbers,
