@@ -118,13 +118,13 @@ namespace CuteRPGPack
             rb.interpolation = RigidbodyInterpolation.None;
             rb.constraints = RigidbodyConstraints.FreezeAll;
 
-            agent.updatePosition = true;
-            agent.updateRotation = true;
-
             if (NavMesh.SamplePosition(transform.position, out NavMeshHit hit, 0.5f, NavMesh.AllAreas))
             {
                 agent.Warp(hit.position);
             }
+
+            agent.updatePosition = true;
+            agent.updateRotation = true;
 
             agent.isStopped = false;
             IsGrounded = true;

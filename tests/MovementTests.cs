@@ -67,7 +67,11 @@ namespace CuteRPGPack.Tests
             var host = new DemoHost();
             GameObject player = host.Scene.Player;
             var animator = player.GetComponent<Animator>();
-            host.Wait(0.1f); // the audio handler starts listening a frame after Start
+            host.Keyboard.Press("d"); // a running jump: the body lands ahead of its takeoff point
+            host.Wait(0.5f);
+            float takeoffX = player.transform.position.x;
+            float landedX = 0f;
+            player.GetComponent<CharacterMotor>().OnLanded += () => landedX = player.transform.position.x;
             string sounds = TestKit.Capture(() =>
             {
                 host.Tap("space");
@@ -80,6 +84,8 @@ namespace CuteRPGPack.Tests
                 host.Wait(1.2f);
             });
 
+            Assert.True(landedX > takeoffX + 1f, $"landed at x={landedX}, took off at x={takeoffX}");
+            Assert.True(player.transform.position.x > landedX); // walks on from where it came down
             Assert.True(player.GetComponent<CharacterMotor>().IsGrounded);
             Assert.Equal(0f, player.transform.position.y, 0.05f);
             Assert.True(animator.GetBool("IsGrounded"));
