@@ -32,7 +32,7 @@ namespace CuteRPGPack
 
         private void SmoothLayerWeights()
         {
-            for (int i = 1; i < animator.layerCount; i++)
+            for (int i = 1; i <= holdingLayerCount; i++)
             {
                 float current = animator.GetLayerWeight(i);
                 float target  = targetWeights[i];

@@ -1,6 +1,6 @@
 // Plain stand-in for Unity's animation types (no skinning, no cross-fades): the Animator keeps its parameters, layer
 // weights and the played state per layer, advances it each frame and sends the clip's animation events. Its controller
-// holds the clips, a default state, exit-time and trigger transitions, and 1D blend trees that pick the nearest motion.
+// holds the clips, a default state, layer weights, exit-time and trigger transitions, and 1D blend trees that pick the nearest motion.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -39,6 +39,9 @@ namespace UnityEngine
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
         public int layerCount { get; set; } = 1;
+
+        /// <summary>Default weights of layers above the base (which starts at 1); a layer not named here starts at 0.</summary>
+        public Dictionary<int, float> layerWeights { get; } = new Dictionary<int, float>();
 
         /// <summary>The state layer 0 starts in.</summary>
         public string defaultState { get; set; }
@@ -115,7 +118,7 @@ namespace UnityEngine
                     _layers = new LayerState[count];
                     for (int i = 0; i < count; i++)
                     {
-                        _layers[i] = new LayerState { Weight = i == 0 ? 1f : 0f };
+                        _layers[i] = new LayerState { Weight = i == 0 ? 1f : _controller.layerWeights.TryGetValue(i, out float w) ? w : 0f };
                     }
                 }
                 return _layers;

@@ -21,8 +21,15 @@ namespace CuteRPGPack.Tests
             Animator animator = host.Scene.Player.GetComponent<Animator>();
 
             host.Tap("4");
+            host.Wait(0.5f);
             Assert.True(animator.GetCurrentAnimatorStateInfo(ExpressionLayer).IsName("Emote_Wave"));
+            Assert.Equal(1f, animator.GetLayerWeight(ExpressionLayer)); // the layer controller leaves the layer it does not manage
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Locomotion"));
+            WeaponClassData warrior = host.Scene.Warrior;
+            Assert.Equal(warrior.HoldingWeight, animator.GetLayerWeight(warrior.HoldingLayerIndex), 0.01f);
+
+            host.Wait(1.5f); // the clip's 2 s are over
+            Assert.False(animator.GetCurrentAnimatorStateInfo(ExpressionLayer).IsName("Emote_Wave"));
 
             host.Tap("9");
             Assert.True(animator.GetCurrentAnimatorStateInfo(ExpressionLayer).IsName("Emote_Cry"));

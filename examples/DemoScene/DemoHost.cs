@@ -132,10 +132,15 @@ namespace CuteRPGPack.Demo
             var health = p.GetComponent<CharacterHealthSystem>();
             var level = p.GetComponent<CharacterLevelSystem>();
             var target = p.GetComponent<PlayerTargetingSystem>().CurrentTarget as Component;
+            var animator = p.GetComponent<Animator>();
+            var emotes = Get<AnimatorBuilderSettings>(p.GetComponent<EmoteHandler>(), "settings");
+            string emote = emotes.Expressions.Select(e => e.StateName)
+                .FirstOrDefault(n => animator.GetCurrentAnimatorStateInfo(emotes.ExpressionLayerIndex).IsName(n));
             o.WriteLine($"Player {p.transform.position} state={StateName(p)} hp={health.CurrentHealth:F0}/{health.MaxHealth:F0} " +
                 $"energy={p.GetComponent<CharacterEnergySystem>().CurrentEnergy:F0} Lv{level.Level} exp={level.CurrentExp} " +
                 $"class={p.GetComponent<WeaponClassProvider>().Current?.ClassName} target={(target != null ? target.name : "none")} " +
-                $"speed={p.GetComponent<Animator>().GetFloat("Speed"):F2} blocked={p.GetComponent<PlayerInputHandler>().IsBlocked}");
+                $"speed={animator.GetFloat("Speed"):F2} blocked={p.GetComponent<PlayerInputHandler>().IsBlocked}" +
+                (emote != null ? $" emote={emote} weight={animator.GetLayerWeight(emotes.ExpressionLayerIndex):F2}" : ""));
             CharacterCustomizer c = Scene.PlayerCustomizer;
             o.WriteLine($"Customizer {c.CurrentGender} {c.CurrentArmorType} weapon#{c.WeaponIndex} npc={c.IsNPCMode} shows: " +
                 string.Join(" ", p.GetComponentsInChildren<Transform>().Where(t => t.childCount == 0)

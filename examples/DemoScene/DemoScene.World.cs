@@ -121,6 +121,8 @@ namespace CuteRPGPack.Demo
                 blendParameter = "Speed", thresholds = new[] { 0f, 0.5f, 1f }, motions = new[] { _emotes.IdleClip, _emotes.WalkClip, _emotes.RunClip }
             };
             controller.triggerTransitions["Jump"] = _emotes.JumpClip.name;
+            controller.layerWeights[_emotes.ExpressionLayerIndex] = 1f;
+            foreach (AnimatorBuilderSettings.ExpressionEntry emote in _emotes.Expressions) controller.exitTransitions[emote.StateName] = "Empty";
             foreach (WeaponClassData c in Classes)
             {
                 foreach (AnimationClip attack in c.AttackClips) controller.exitTransitions[attack.name] = "Locomotion";
