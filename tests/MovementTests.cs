@@ -68,7 +68,7 @@ namespace CuteRPGPack.Tests
             GameObject player = host.Scene.Player;
             var animator = player.GetComponent<Animator>();
             host.Keyboard.Press("d"); // a running jump: the body lands ahead of its takeoff point
-            host.Wait(0.5f);
+            host.Wait(0.5f); // also lets the audio handler start listening, a frame after Start
             float takeoffX = player.transform.position.x;
             float landedX = 0f;
             player.GetComponent<CharacterMotor>().OnLanded += () => landedX = player.transform.position.x;
