@@ -427,6 +427,7 @@ namespace CuteRPGPack
             SelectInGroup(_classFeedbacks,     null);
             SelectInGroup(_protectorFeedbacks, null);
             customizer.EnterNPCMode();
+            UpdateGenderColor();
         }
 
         private void ExitNPCModeIfActive()
@@ -440,6 +441,7 @@ namespace CuteRPGPack
             }
             SetNPCIconSelected(false);
             customizer.ExitNPCMode();
+            UpdateGenderColor();
             SelectInGroup(_classFeedbacks,     ClassDataToFeedback(_currentClass));
             SelectProtectorFeedback(customizer.CurrentArmorType);
         }
@@ -486,6 +488,7 @@ namespace CuteRPGPack
                 SelectInGroup(_classFeedbacks,     ClassDataToFeedback(_currentClass));
                 SelectProtectorFeedback(customizer.CurrentArmorType);
             }
+            UpdateGenderColor();
         }
 
         // --- Extra Sections -------------------------------------------

@@ -87,7 +87,7 @@ namespace CuteRPGPack
             while (t < 1f)
             {
                 t += Time.deltaTime / fadeIn;
-                SetEmission(Color.Lerp(Color.black, targetColor, Mathf.SmoothStep(0f, 1f, t)));
+                SetEmission(targetColor, Mathf.SmoothStep(0f, 1f, t));
                 yield return null;
             }
 
@@ -95,7 +95,7 @@ namespace CuteRPGPack
             while (t < 1f)
             {
                 t += Time.deltaTime / fadeOut;
-                SetEmission(Color.Lerp(targetColor, Color.black, Mathf.SmoothStep(0f, 1f, t)));
+                SetEmission(targetColor, 1f - Mathf.SmoothStep(0f, 1f, t));
                 yield return null;
             }
 
@@ -143,12 +143,12 @@ namespace CuteRPGPack
             _knockCoroutine = null;
         }
 
-        private void SetEmission(Color color)
+        private void SetEmission(Color color, float amount)
         {
             for (int i = 0; i < _renderers.Length; i++)
             {
                 _renderers[i].GetPropertyBlock(_mpb);
-                _mpb.SetColor(EmissionColorID, color);
+                _mpb.SetColor(EmissionColorID, Color.Lerp(_originalEmissions[i], color, amount));
                 _renderers[i].SetPropertyBlock(_mpb);
             }
         }

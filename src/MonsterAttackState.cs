@@ -17,7 +17,7 @@ namespace CuteRPGPack
         public void Enter()
         {
             monster.Motor.Stop();
-            int count = monster.Data.AttackCooldowns?.Length ?? 1;
+            int count = Mathf.Max(1, monster.Data.AttackCooldowns?.Length ?? 1);
             cooldownTimers = new float[count];
             for (int i = 0; i < cooldownTimers.Length; i++)
                 cooldownTimers[i] = InitialDelay;

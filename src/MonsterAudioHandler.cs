@@ -57,17 +57,17 @@ namespace CuteRPGPack
 
         private void HandleDamaged()
         {
-            PlaySFX(PickRandom(soundData.hitSounds), soundData.hitVolume, useHitPitch: true);
+            if (soundData != null) PlaySFX(PickRandom(soundData.hitSounds), soundData.hitVolume, useHitPitch: true);
         }
 
         private void HandleDied()
         {
-            PlaySFX(soundData.deathSound, soundData.deathVolume);
+            if (soundData != null) PlaySFX(soundData.deathSound, soundData.deathVolume);
         }
 
         private void HandleAttackDealt(float damage)
         {
-            PlaySFX(soundData.attackSound, soundData.attackVolume);
+            if (soundData != null) PlaySFX(soundData.attackSound, soundData.attackVolume);
         }
 
         // ------------------------------------------------------------------ //
@@ -76,12 +76,12 @@ namespace CuteRPGPack
 
         public void PlayAggroSound()
         {
-            PlaySFX(soundData.aggroSound, soundData.aggroVolume);
+            if (soundData != null) PlaySFX(soundData.aggroSound, soundData.aggroVolume);
         }
 
         public void PlayRespawnSound()
         {
-            PlaySFX(soundData.respawnSound, soundData.respawnVolume);
+            if (soundData != null) PlaySFX(soundData.respawnSound, soundData.respawnVolume);
         }
 
         // ------------------------------------------------------------------ //

@@ -240,12 +240,12 @@ namespace CuteRPGPack
             return colorBlue;
         }
 
-        private static string GetDifficultyLabel(int diff)
+        private string GetDifficultyLabel(int diff)
         {
-            if (diff >= 10) return "Incredibly Tough";
-            if (diff >= 5)  return "Very Tough";
-            if (diff >= 1)  return "Tough";
-            if (diff >= -2) return "Decent Challenge";
+            if (diff >= thresholdRed)    return "Incredibly Tough";
+            if (diff >= thresholdOrange) return "Very Tough";
+            if (diff >= thresholdYellow) return "Tough";
+            if (diff >= thresholdBlue)   return "Decent Challenge";
             return "Easy Prey";
         }
 

@@ -93,7 +93,7 @@ namespace CuteRPGPack
             }
 
             if (_levelSystem != null)
-                _levelSystem.OnLevelUp += _ => RefreshAttackText();
+                _levelSystem.OnLevelUp += HandleLevelUp;
         }
 
         private void OnDestroy()
@@ -101,6 +101,7 @@ namespace CuteRPGPack
             if (_health        != null) _health.OnHealthChanged -= HandleHealthChanged;
             if (_energy        != null) _energy.OnEnergyChanged -= HandleEnergyChanged;
             if (_classProvider != null) _classProvider.OnClassChanged -= HandleClassChanged;
+            if (_levelSystem   != null) _levelSystem.OnLevelUp -= HandleLevelUp;
         }
 
         private void Update()
@@ -133,6 +134,8 @@ namespace CuteRPGPack
             _currentClass = weaponClass;
             RefreshAttackText();
         }
+
+        private void HandleLevelUp(int level) => RefreshAttackText();
 
         private void RefreshHealthText(float current, float max)
         {

@@ -202,7 +202,7 @@ namespace CuteRPGPack
             }
 
             Resume();
-            other.Resume();
+            if (other._faceTarget == transform) other.Resume();
         }
 
         IEnumerator TalkSequence(VillagerBrain other)

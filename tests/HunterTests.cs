@@ -29,6 +29,7 @@ namespace CuteRPGPack.Tests
                 // Equipment scaled to level 4, upgraded every level: the next level-up shows the last weapon.
                 Data(h).maxLevel = 4;
                 Data(h).weaponUpgradeInterval = 1;
+                Data(h).levelRangeAbove = 0; // prey a level-3 hunter beats: the Slime and the Wolf, not the Goblin or the Orc
             }
             Vector3[] starts = hunters.Select(h => h.transform.position).ToArray();
 
@@ -39,7 +40,7 @@ namespace CuteRPGPack.Tests
             HunterBrain hunter = null;
             Assert.True(WaitFor(host, 8f, () => (hunter = hunters.FirstOrDefault(h => State(h) == "Hunting")) != null));
             MonsterController target = SceneKit.Get<MonsterController>(hunter, "_currentTarget");
-            Assert.InRange(target.Data.MonsterLevel, 1, 3 + 8);
+            Assert.InRange(target.Data.MonsterLevel, 1, 3);
             Assert.Same(target.Health, hunter.GetComponent<PlayerTargetingSystem>().CurrentTarget);
             float full = target.Health.CurrentHealth;
             bool attacked = false;

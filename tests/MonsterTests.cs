@@ -190,6 +190,18 @@ namespace CuteRPGPack.Tests
         }
 
         [Fact]
+        public void AMonsterWhoseCooldownListIsEmptyStillAttacks()
+        {
+            var host = new DemoHost();
+            MonsterController slime = host.Scene.Monsters[0];
+            var health = host.Scene.Player.GetComponent<CharacterHealthSystem>();
+            SceneKit.Set(slime.Data, "attackCooldowns", new float[0]);   // what an unset serialized array holds
+
+            Warp(host.Scene.Player, slime.transform.position + new Vector3(1.2f, 0f, 0f));
+            FramesUntil(host, () => health.CurrentHealth < 100f);
+        }
+
+        [Fact]
         public void OnlyAMonsterThePlayerHitGivesExpAndRespawnClearsTheMark()
         {
             var host = new DemoHost();

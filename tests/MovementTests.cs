@@ -61,12 +61,21 @@ namespace CuteRPGPack.Tests
             Assert.Equal("IdleState", StateOf(player));
         }
 
-        [Fact]
-        public void SpaceJumpsAndThePlayerLands()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // onto a standing Slime's head, 1.5 above the NavMesh: the player comes down there, below it
+        public void SpaceJumpsAndThePlayerLands(bool ontoSlime)
         {
             var host = new DemoHost();
             GameObject player = host.Scene.Player;
             var animator = player.GetComponent<Animator>();
+            if (ontoSlime)
+            {
+                MonsterController slime = host.Scene.Monsters[0];
+                slime.enabled = false;
+                slime.GetComponent<UnityEngine.AI.NavMeshAgent>().ResetPath();
+                player.GetComponent<CharacterMotor>().Warp(slime.transform.position + new Vector3(-5f, 0f, 0f));
+            }
             host.Keyboard.Press("d"); // a running jump: the body lands ahead of its takeoff point
             host.Wait(0.5f); // also lets the audio handler start listening, a frame after Start
             float takeoffX = player.transform.position.x;

@@ -45,6 +45,29 @@ namespace CuteRPGPack.Tests
         }
 
         [Fact]
+        public void AnIgnoredVillagerRunsOffAndTheGreetersEndLeavesItBe()
+        {
+            var host = new DemoHost();
+            host.Scene.Village.ignoreChance = 1f;
+            VillagerBrain[] folk = host.Scene.Villagers.Where(v => !v.IsShopKeeper).ToArray();
+            VillagerBrain greeter = null;
+            Assert.True(HunterTests.WaitFor(host, 10f, () =>
+                (greeter = folk.FirstOrDefault(v => v.IsBusy && Face(v)?.GetComponent<VillagerBrain>() is { IsShopKeeper: false, IsBusy: false })) != null));
+            VillagerBrain runner = Face(greeter).GetComponent<VillagerBrain>();
+            var agent = runner.GetComponent<UnityEngine.AI.NavMeshAgent>();
+            Assert.Equal(host.Scene.Village.runSpeed, agent.speed);
+
+            (string, Vector3, float) before = default;
+            Assert.True(HunterTests.WaitFor(host, 5f, () =>
+            {
+                if (!greeter.IsBusy) return true;
+                before = (State(runner), agent.destination, agent.speed);
+                return false;
+            }));
+            Assert.Equal(before, (State(runner), agent.destination, agent.speed));
+        }
+
+        [Fact]
         public void LevelKeysMoveTheTestersLevelAndWeaponAndClassKeysResetItToTheClassStart()
         {
             var host = new DemoHost();
