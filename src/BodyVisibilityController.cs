@@ -61,8 +61,7 @@ namespace CuteRPGPack
             AddClick(exitButton, CloseMenu);
             foreach (var entry in bodyParts)
             {
-                var captured = entry;
-                AddClick(captured.icon, () => TogglePart(captured));
+                AddClick(entry.icon, () => TogglePart(entry));
             }
         }
 

@@ -394,8 +394,6 @@ namespace CuteRPGPack
             }
 
             var source = fxLaunchPoint != null ? fxLaunchPoint : rightHandTransform;
-            var capturedTarget = target;
-            var capturedFX = fx;
             var capturedClass = ClassProvider.Current;
 
             proj.Launch(
@@ -406,7 +404,7 @@ namespace CuteRPGPack
                 fx.impactPrefab,
                 fx.wobbleAmplitude,
                 fx.wobbleFrequency,
-                () => ApplyDamageWithClass(capturedTarget, capturedFX,
+                () => ApplyDamageWithClass(target, fx,
                     capturedClass)
             );
         }

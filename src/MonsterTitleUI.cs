@@ -258,9 +258,9 @@ namespace CuteRPGPack
         private void RefreshAttackText(IMonsterData data)
         {
             if (attackValueText == null || data == null) return;
-            float level   = statScaler != null ? statScaler.GetMultiplier(data.MonsterLevel) : 1f;
+            float levelMult = statScaler != null ? statScaler.GetMultiplier(data.MonsterLevel) : 1f;
             float tierMult = statScaler != null ? statScaler.GetTierMultipliers(data.MonsterTier).damage : 1f;
-            float total   = level * tierMult * data.PowerOverride;
+            float total   = levelMult * tierMult * data.PowerOverride;
             int min = Mathf.RoundToInt(data.MinDamage * total);
             int max = Mathf.RoundToInt(data.MaxDamage * total);
             attackValueText.text = $"{min} - {max}";

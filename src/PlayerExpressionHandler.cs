@@ -133,7 +133,7 @@ namespace CuteRPGPack
                     CancelExpressionRoutine();
                     if (inCombat)
                     {
-                        bool lowHp = _health != null && _health.CurrentHealth / (float)_health.MaxHealth < worriedHpThreshold;
+                        bool lowHp = _health != null && _health.CurrentHealth / _health.MaxHealth < worriedHpThreshold;
                         SetSuffix(lowHp ? SfxWorried : combatExpressionSuffix);
                     }
                     else
@@ -169,7 +169,7 @@ namespace CuteRPGPack
             if (_isDead) return;
 
             int suffix;
-            if (_health.CurrentHealth / (float)_health.MaxHealth < dizzyHpThreshold)
+            if (_health.CurrentHealth / _health.MaxHealth < dizzyHpThreshold)
                 suffix = SfxDizzy;
             else if (amount / _health.MaxHealth > 0.15f)
                 suffix = HeavyDamageSuffixes[Random.Range(0, HeavyDamageSuffixes.Length)];
@@ -242,7 +242,7 @@ namespace CuteRPGPack
 
             if (_isDead) yield break;
             bool inCombat = _targeting != null && _targeting.CurrentTarget != null;
-            bool lowHp = _health != null && _health.CurrentHealth / (float)_health.MaxHealth < worriedHpThreshold;
+            bool lowHp = _health != null && _health.CurrentHealth / _health.MaxHealth < worriedHpThreshold;
             if (inCombat && lowHp) SetSuffix(SfxWorried);
             else SetSuffix(inCombat ? combatExpressionSuffix : defaultExpressionSuffix);
         }
