@@ -283,7 +283,7 @@ namespace UnityEngine
                 if (blended != null && state.Clip != null && blended != state.Clip)
                 {
                     // A blend tree moved to another motion: keep the phase.
-                    float phase = (state.Time - state.LoopStart) / StateLength(state);
+                    float phase = (state.Time - state.LoopStart) / length;
                     state.Clip = blended;
                     state.Events = blended.events;
                     state.LoopStart = state.Time - phase * StateLength(state);

@@ -208,7 +208,7 @@ namespace UnityEngine
 
         private float PixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         private float PixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        private float TanHalfFov => (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0);
+        private float TanHalfFov => (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
         // Pinhole projection from the camera's position and rotation (scale ignored, as in Unity).
         public Vector3 WorldToScreenPoint(Vector3 position)
