@@ -12,7 +12,7 @@ namespace CuteRPGPack.Tests
     {
         private const int ExpressionLayer = 4;
 
-        // ---- Job 11: emotes ------------------------------------------------------
+        // ---- Emotes ------------------------------------------------------
 
         [Fact]
         public void EmoteKeysPlayTheirExpressionStatesOnTheExpressionLayer()
@@ -90,7 +90,7 @@ namespace CuteRPGPack.Tests
             return null;
         }
 
-        // ---- Job 12: character audio -----------------------------------------------
+        // ---- Character audio -----------------------------------------------
 
         [Fact]
         public void WalkingStepsJumpAndLandPlayTheirSoundsAndStandingStillIsSilent()

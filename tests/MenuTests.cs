@@ -15,7 +15,7 @@ namespace CuteRPGPack.Tests
     {
         private const string Weapons = "RightHand/Weapons";
 
-        // --- Job 10: player expressions ---------------------------------
+        // --- Player expressions ---------------------------------
 
         [Fact]
         public void PlayerFaceFollowsLevelUpDamageDeathRespawnAndCombat()
@@ -68,7 +68,7 @@ namespace CuteRPGPack.Tests
             Assert.Equal(2, Face(host));
         }
 
-        // --- Job 13: hero menu -------------------------------------------
+        // --- Hero menu -------------------------------------------
 
         [Fact]
         public void HeroMenuClicksChangeTheModel()
@@ -226,7 +226,7 @@ namespace CuteRPGPack.Tests
             Assert.All(host.Scene.Hunters, h => Assert.NotNull(h.GetComponent<WeaponClassProvider>().Current));
         }
 
-        // --- Job 14: body visibility menu --------------------------------
+        // --- Body visibility menu --------------------------------
 
         [Fact]
         public void BodyMenuFadesInHidesTheHeadThroughArmorChangesAndCloses()
@@ -253,7 +253,7 @@ namespace CuteRPGPack.Tests
             Assert.Equal((1f, 0f, false), (hero.alpha, body.alpha, body.interactable));
         }
 
-        // --- Job 15: preview camera --------------------------------------
+        // --- Preview camera --------------------------------------
 
         [Fact]
         public void ETogglesThePreviewWhereDragOrbitsPansAndScrollZooms()
@@ -306,7 +306,7 @@ namespace CuteRPGPack.Tests
             Assert.Equal(before, cam.position);
         }
 
-        // --- Job 16: UI feedback and sounds ------------------------------
+        // --- UI feedback and sounds ------------------------------
 
         [Fact]
         public void IconFeedbackAndUiSounds()

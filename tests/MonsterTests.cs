@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CuteRPGPack.Tests
 {
-    /// <summary>Jobs 6-9: monsters, EXP and levels, health and energy, death and respawn; and the rules they rest on.</summary>
+    /// <summary>Monsters, EXP and levels, health and energy, death and respawn; and the rules they rest on.</summary>
     public class MonsterTests
     {
         [Fact]

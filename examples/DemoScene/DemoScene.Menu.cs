@@ -114,10 +114,9 @@ namespace CuteRPGPack.Demo
             // Body visibility menu: opened by the body icon, in the hero menu's place
             Image body = MenuIcon("BodyMenu", menu, 300, 540, 520, 1000);
             var parts = new List<BodyPartEntry>();
-            string[] suffixes = { "Head", "Chest", "Arm", "Belly", "Legs", "Foot", "Hands" };
-            for (int i = 0; i < suffixes.Length; i++)
+            for (int i = 0; i < BodyParts.Length; i++)
             {
-                parts.Add(new BodyPartEntry { icon = MenuIcon("BodyPart_" + suffixes[i], body.transform, 0, 360 - 100 * i), partSuffix = suffixes[i] });
+                parts.Add(new BodyPartEntry { icon = MenuIcon("BodyPart_" + BodyParts[i], body.transform, 0, 360 - 100 * i), partSuffix = BodyParts[i] });
             }
             BodyVisibility = Add<BodyVisibilityController>(body.gameObject,
                 ("menu1CanvasGroup", hero.gameObject.AddComponent<CanvasGroup>()),

@@ -15,7 +15,7 @@ namespace CuteRPGPack.Demo
         /// </summary>
         private void BuildVillage()
         {
-            var centre = new Vector3(-25f, 0f, 25f);
+            Vector3 centre = TownCenter.transform.position;
 
             // Shared controller (VillagerBrain gives it to animators without one): locomotion by Speed on the
             // base layer, the expression triggers on layer 1.

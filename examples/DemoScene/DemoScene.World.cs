@@ -18,7 +18,7 @@ namespace CuteRPGPack.Demo
 
         private List<Material> _expressionMaterials;
         private List<Material> _eyeMaterials;
-        private AnimatorBuilderSettings _emotes;
+        private AnimatorBuilderSettings _animatorSettings;
         private CharacterSoundData _characterSounds;
         private AnimationClip[] _characterClips;
 
@@ -74,7 +74,7 @@ namespace CuteRPGPack.Demo
             }
             foreach (WeaponClassData c in Classes) clips.AddRange(c.AttackClips);
             _characterClips = clips.ToArray();
-            _emotes = Asset<AnimatorBuilderSettings>("AnimatorBuilderSettings",
+            _animatorSettings = Asset<AnimatorBuilderSettings>("AnimatorBuilderSettings",
                 ("IdleClip", clips[0]), ("WalkClip", clips[1]), ("RunClip", clips[2]), ("JumpClip", clips[3]), ("Expressions", emotes), ("ExpressionLayerIndex", 4));
 
             _characterSounds = Asset<CharacterSoundData>("CharacterSounds",
@@ -118,11 +118,11 @@ namespace CuteRPGPack.Demo
             controller.defaultState = "Locomotion";
             controller.blendTrees["Locomotion"] = new BlendTree
             {
-                blendParameter = "Speed", thresholds = new[] { 0f, 0.5f, 1f }, motions = new[] { _emotes.IdleClip, _emotes.WalkClip, _emotes.RunClip }
+                blendParameter = "Speed", thresholds = new[] { 0f, 0.5f, 1f }, motions = new[] { _animatorSettings.IdleClip, _animatorSettings.WalkClip, _animatorSettings.RunClip }
             };
-            controller.triggerTransitions["Jump"] = _emotes.JumpClip.name;
-            controller.layerWeights[_emotes.ExpressionLayerIndex] = 1f;
-            foreach (AnimatorBuilderSettings.ExpressionEntry emote in _emotes.Expressions) controller.exitTransitions[emote.StateName] = "Empty";
+            controller.triggerTransitions["Jump"] = _animatorSettings.JumpClip.name;
+            controller.layerWeights[_animatorSettings.ExpressionLayerIndex] = 1f;
+            foreach (AnimatorBuilderSettings.ExpressionEntry emote in _animatorSettings.Expressions) controller.exitTransitions[emote.StateName] = "Empty";
             foreach (WeaponClassData c in Classes)
             {
                 foreach (AnimationClip attack in c.AttackClips) controller.exitTransitions[attack.name] = "Locomotion";
@@ -151,7 +151,7 @@ namespace CuteRPGPack.Demo
 
             Transform hand = Obj("RightHand", root.transform, new Vector3(0.4f, 1.2f, 0.2f)).transform;
             Add<CharacterStateMachine>(root, ("rightHandTransform", hand), ("fxLaunchPoint", hand), ("statScaler", Scaler));
-            Add<EmoteHandler>(root, ("animator", animator), ("settings", _emotes));
+            Add<EmoteHandler>(root, ("animator", animator), ("settings", _animatorSettings));
             BuildCustomizer(root, hand);
             if (isPlayer)
             {
